@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using SSH.Eula.Util;
-using SSH.Eula.Util.Controls;
 using SSH.Eula.Util.Events;
 using SSH.Eula.Util.Xml;
-using TallaNix.Common.Helpers;
 using TallaNix.Data;
 using TallaNix.Forms;
 using DevExpress.Utils;
@@ -293,6 +291,7 @@ namespace TallaNix
 			try
 			{
 				InModelLoading = true;
+				CreateDirectoryIfNotExists(CommonDirPath);
 				_serverModel.Serialize(filePath);
 				// The result of the upload is not checked: the modified flags are cleared whenever
 				// Execute returns without throwing.

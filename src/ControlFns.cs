@@ -1,5 +1,4 @@
 using System;
-using DevExpress.XtraBars;
 using SSH.Eula.Util;
 using System.Windows.Forms;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using SSH.Eula.Util.Xml;
 using DevExpress.XtraGrid.Views.BandedGrid;
-using DevExpress.XtraGrid.Views.Layout;
 
 namespace TallaNix
 {

@@ -117,7 +117,7 @@ namespace TallaNix
             return true;
         }
 
-        public static bool TryGetIncrementFormat(object value, out decimal startNum, out string preStr, out string postStr)
+        public static bool TryGetIncrementFormat(this object value, out decimal startNum, out string preStr, out string postStr)
         {
             startNum = 0;
             preStr = null;
@@ -166,9 +166,9 @@ namespace TallaNix
 
             if (len == 0) return false;
 
-            // Leading separators or spaces that come before the digits stay part of the parsed
-            // text.
+            // Separators or spaces before the first digit go to the prefix.
             int startIndex = preSize - len + 1;
+            while (!char.IsNumber(valueStr[startIndex])) { startIndex++; len--; }
 
             preStr = valueStr.Substring(0, startIndex);
             startNum = XmlFns.ParseDecimalEx(valueStr.Substring(startIndex, len));

@@ -4,54 +4,6 @@ using SSH.Eula.Util;
 
 namespace TallaNix.Data
 {
-    #region Enums
-
-    public enum AlarmImportance // Importance
-    {
-        Fatal = 1,      // FATAL
-        Warning = 2,    // WARNING
-        Control = 3,    // CONTROL
-        Notification = 4,// NOTIFICATION
-        Atas = 5,    // ATAS
-    }
-
-    public enum AlarmAlgType // Algorithm
-    {
-        #region l_Algs
-
-        Abs = 0,           // l.Abs            // val, limH
-        Sub = 1,           // l.Sub            // val, delt
-        AbsSub = 2,        // l.AbsSub         // val, limH,   delt
-        And = 3,
-        Or = 4,
-        Maintain = 5,      // l.Maintain       // limH
-
-        #endregion
-    }
-
-    public enum AlarmFireOperationType // Fire compare operation // = "sign"
-    {
-        Undefined = 0,                    // 0            // sign=0  alarmInUse==0 always
-
-        Lower = 1,                        // "<"          // sign=1
-        Greater = 2,                      // ">"          // sign=2
-        LowerOrEqual = 3,                 // "<="         // sign=3
-        GreaterOrEqual = 4,               // ">="         // sign=4
-        EqualWithTolerance = 5,           // "~~"         // sign=5
-        NotEqualWithTolerance = 6,        // "!~~"        // sign=6
-        Equal = 7,                        // "=="         // sign=7
-        NotEqual = 8,                     // "!="         // sign=8
-    }
-
-    public enum AlarmFireOperandType // Fire operand // = cval + indr + mzonal
-    {
-        Undefined,
-        Value,              // <Value>          sign=0..8 - тест на константу
-        Expression,         // + a.2EExpr       sign=0..8 - тест на выражение
-        TitAdr,             // <TitAdr>         sign=0..8 - обратная связь
-        Zonal,              // <Zone>           sign=x - контроль по зонам
-    }
-    #endregion
     /// <summary>
     /// One alarm setpoint of a Tit. While the model is loading, every setter stores the value
     /// directly. Otherwise a setter does nothing when the value is unchanged and marks the owning
