@@ -218,6 +218,9 @@ namespace TallaNix
 
 		private void Close()
 		{
+			// Stops the controllers' delayed notifications, which would reach a closed main form.
+			if (TitCollectionController != null) TitCollectionController.Dispose();
+			if (AlarmCollectionController != null) AlarmCollectionController.Dispose();
 		}
 
 		public event EventHandler RefreshViews;

@@ -25,7 +25,36 @@ namespace DevExpress.XtraEditors
     {
         public static DialogResult Show(IWin32Window owner, string text)
         {
-            return owner == null ? MessageBox.Show(text) : MessageBox.Show(owner, text);
+            using (var form = new MessageBoxForm(text))
+            {
+                return form.ShowDialog(owner);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The message box of XtraMessageBox: the text over an OK button.
+    /// </summary>
+    internal class MessageBoxForm : XtraForm
+    {
+        internal readonly LabelControl Label = new LabelControl { Location = new Point(16, 16) };
+
+        public MessageBoxForm(string text)
+        {
+            var okButton = new SimpleButton { Text = "OK", DialogResult = DialogResult.OK, Size = new Size(90, 28) };
+            Label.Text = text;
+            Controls.Add(Label);
+            Controls.Add(okButton);
+            Size textSize = TextRenderer.MeasureText(text ?? "", Font);
+            ClientSize = new Size(Math.Max(textSize.Width + 32, 200), textSize.Height + 80);
+            okButton.Location = new Point(ClientSize.Width - 106, ClientSize.Height - 40);
+            AcceptButton = okButton;
+            CancelButton = okButton;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterParent;
         }
     }
 

@@ -951,6 +951,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             GridDataGridView grid = Grid;
             grid.ColumnHeadersVisible = HeadersVisible;
             grid.RowHeadersVisible = OptionsView.ShowIndicator;
+            grid.AutoSizeColumnsMode = OptionsView.ColumnAutoWidth ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+            grid.ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.True;
+            grid.ColumnHeadersHeight = 3 * grid.Font.Height + 6;
             grid.MultiSelect = OptionsSelection.MultiSelect;
             DataGridViewSelectionMode mode = OptionsSelection.MultiSelectMode == GridMultiSelectMode.CellSelect ? DataGridViewSelectionMode.CellSelect : DataGridViewSelectionMode.FullRowSelect;
             if (grid.SelectionMode != mode)
@@ -972,6 +975,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 }
                 gridColumn.MinimumWidth = minWidth;
                 gridColumn.Width = Math.Max(width, minWidth);
+                gridColumn.FillWeight = gridColumn.Width;
                 gridColumn.DefaultCellStyle.Alignment = ToCellAlignment(column.AppearanceCell.TextOptions.HAlignment);
                 gridColumn.HeaderCell.SortGlyphDirection = column != _sortColumn ? SortOrder.None : (_sortDescending ? SortOrder.Descending : SortOrder.Ascending);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Drawing;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -102,6 +103,36 @@ namespace TallaNix.Tests
         public static void Click(Form form, string buttonField)
         {
             Field<Button>(form, buttonField).PerformClick();
+        }
+
+        /// <summary>The displayed texts of a grid row.</summary>
+        public static string[] Row(DevExpress.XtraGrid.GridControl gridControl, int row)
+        {
+            return gridControl.Grid.Rows[row].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.FormattedValue)).ToArray();
+        }
+
+        public static DataGridViewCell Cell(DevExpress.XtraGrid.GridControl gridControl, int row, string columnName)
+        {
+            return gridControl.Grid.Rows[row].Cells[columnName];
+        }
+
+        /// <summary>Presses a mouse button over a cell (row -1: below the rows) as the user would.</summary>
+        public static void Mouse(DevExpress.XtraGrid.GridControl gridControl, string handler, MouseButtons button, int row, string columnName)
+        {
+            DataGridView grid = gridControl.Grid;
+            Rectangle r = row < 0 ? new Rectangle(0, grid.Height - 4, grid.Width, 2) : grid.GetCellDisplayRectangle(grid.Columns[columnName].Index, row, false);
+            var args = new MouseEventArgs(button, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { args });
+        }
+
+        /// <summary>Right-clicks a cell and clicks the item of the context menu that appears.</summary>
+        public static void Menu(DevExpress.XtraGrid.GridControl gridControl, int row, string columnName, string caption)
+        {
+            Mouse(gridControl, "OnMouseDown", MouseButtons.Right, row, columnName);
+            ContextMenuStrip strip = DevExpress.XtraGrid.Menu.GridViewMenu.LastShownStrip;
+            strip.Items.Cast<ToolStripItem>().First(i => i.Text == caption).PerformClick();
+            strip.Close();
+            Pump();
         }
 
         public void Dispose()
