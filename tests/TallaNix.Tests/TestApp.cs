@@ -81,7 +81,7 @@ namespace TallaNix.Tests
         }
 
         /// <summary>Acts on the first shown form of type T, such as a modal dialog opened next.</summary>
-        public static void OnDialog<T>(Action<T> act) where T : Form
+        public static IDisposable OnDialog<T>(Action<T> act) where T : Form
         {
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -93,6 +93,7 @@ namespace TallaNix.Tests
                 act(form);
             };
             timer.Start();
+            return timer;
         }
 
         public static TField Field<TField>(object owner, string name)

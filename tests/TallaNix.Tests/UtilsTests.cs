@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.Data;
+using DevExpress.XtraEditors;
 using System.Text;
 using System.Xml;
 using TallaNix.Data;
@@ -83,6 +89,39 @@ namespace TallaNix.Tests
                 var read = new AppInfrastructure();
                 read.Initialize();
                 Assert.Equal(new[] { "srv", "TMS2", "ivan", "/tmp/io", null }, new[] { read.TmsLocation, read.TmsName, read.CfsUserName, read.IoDirPath, read.CfsUserPass });
+            }
+        }
+
+        [Fact]
+        public void UiHelpers()
+        {
+            var host = new Panel();
+            var first = new Label();
+            host.SetContent(first);
+            host.SetContent(new Label());
+            Assert.NotSame(first, Assert.Single(host.Controls.Cast<Control>()));
+            Assert.Equal(DockStyle.Fill, host.Controls[0].Dock);
+            int ran = 0;
+            ControlFns.Invoke(host, (Action<int>)(x => ran += x), 2);
+            Assert.Equal(2, ran);
+
+            Assert.Equal(12, UiUtils.PrepareCellValue(UnboundColumnType.Integer, "12"));
+            Assert.Equal(1.5, UiUtils.PrepareCellValue(UnboundColumnType.Decimal, "1.5"));
+            Assert.Equal(true, UiUtils.PrepareCellValue(UnboundColumnType.Boolean, "1"));
+            Assert.Null(UiUtils.PrepareCellValue(UnboundColumnType.String, null));
+
+            var menu = new ContextMenuStrip();
+            UiUtils.PopulateMenu(menu.Items);
+            Assert.Equal(new[] { "Группа 1", "Группа 2", "Узел 21", "Узел 22" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+
+            using (var form = new Form())
+            {
+                var edit = new LookUpEdit();
+                form.Controls.Add(edit);
+                form.Show();
+                UiUtils.PopulateControl(edit, new List<KeyValuePair<AlarmAlgType, string>> { new KeyValuePair<AlarmAlgType, string>(AlarmAlgType.Avg, "Среднее"), new KeyValuePair<AlarmAlgType, string>(AlarmAlgType.FilterI, "Фильтр") }, false);
+                edit.EditValue = AlarmAlgType.FilterI;
+                Assert.Equal("Фильтр", edit.Text);
             }
         }
 
