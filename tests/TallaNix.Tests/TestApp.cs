@@ -33,9 +33,15 @@ namespace TallaNix.Tests
         public readonly AppInfrastructure Infr = new AppInfrastructure();
         public readonly MainForm Form;
 
+        readonly string[] _settingsPaths;
+        readonly byte[][] _settings;
+
         public TestApp(bool load = true)
         {
             Infr.Initialize();
+            // The machine's own settings are put back when the test ends.
+            _settingsPaths = new[] { Infr.SettingsFilePath, Path.Combine(Infr.CommonDirPath, Infr.SetpointGridSettingsFileName) };
+            _settings = _settingsPaths.Select(p => File.Exists(p) ? File.ReadAllBytes(p) : null).ToArray();
             Form = new MainForm();
             Form.Show();
             Pump();
@@ -141,6 +147,13 @@ namespace TallaNix.Tests
             Form.Close();
             Form.Dispose();
             Infr.Dispose();
+            for (int i = 0; i < _settingsPaths.Length; i++)
+            {
+                if (_settings[i] != null)
+                    File.WriteAllBytes(_settingsPaths[i], _settings[i]);
+                else
+                    File.Delete(_settingsPaths[i]);
+            }
         }
     }
 }
