@@ -13,13 +13,10 @@ namespace TallaNix.UI.Services
         public PropDescrGridColumnHelper(IItemsViewImplementation form, GridColumn column, Type type, string propertyName)
         {
             Form = form;
-            Column = column;
             PropertyDescriptor = TypeDescriptor.GetProperties(type)[propertyName];
         }
 
         public IItemsViewImplementation Form { get; private set; }
-
-        public GridColumn Column { get; private set; }
 
         public PropertyDescriptor PropertyDescriptor { get; private set; }
 
