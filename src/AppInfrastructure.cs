@@ -296,9 +296,8 @@ namespace TallaNix
 				InModelLoading = true;
 				CreateDirectoryIfNotExists(CommonDirPath);
 				_serverModel.Serialize(filePath);
-				// The result of the upload is not checked: the modified flags are cleared whenever
-				// Execute returns without throwing.
-				ServerOperationForm.Execute(ServerOperationForm.OpType.Upload);
+				// A cancelled or failed upload leaves the modified flags as they are.
+				if (!ServerOperationForm.Execute(ServerOperationForm.OpType.Upload)) return;
 				this.IsModified = false;
 				foreach (var tit in _serverModel.TitCollection)
 				{

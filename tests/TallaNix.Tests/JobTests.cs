@@ -245,7 +245,7 @@ namespace TallaNix.Tests
         }
 
         [Fact]
-        public void SendToServer_UploadsTheModelAndClearsTheMarks()
+        public void SendToServer_UploadsTheModelAndClearsTheMarksUnlessCancelled()
         {
             string root = Path.Combine(Path.GetTempPath(), "tallanix-tms-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "srv", "TMS1"));
@@ -255,6 +255,13 @@ namespace TallaNix.Tests
                 app.Infr.TmsLocation = "srv";
                 app.Infr.TmsName = "TMS1";
                 app.Tit(1).AlarmCollection[0].Name = "Отправлено";
+                // A cancelled send leaves the marks.
+                TestApp.OnDialog<ServerOperationForm>(f => TestApp.Click(f, "cancelButton"));
+                app.Infr.SaveModelAndSendToServer();
+                Assert.True(app.Infr.IsModified);
+                Assert.True(app.Tit(1).IsModified);
+                Assert.Equal("Редактор уставок *", app.Form.Text);
+
                 TestApp.OnDialog<ServerOperationForm>(f => TestApp.Click(f, "okButton"));
                 app.Infr.SaveModelAndSendToServer();
                 Assert.False(app.Infr.IsModified);
