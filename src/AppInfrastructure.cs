@@ -358,14 +358,14 @@ namespace TallaNix
 
 		/// <summary>
 		/// Sizes are authored for 120 DPI; within 2 DPI of that they pass through unchanged.
-		/// Example: at 96 DPI, 100 becomes 100 * 1.25 = 125. DpiX must be set and non-zero before
+		/// Example: at 96 DPI, 100 becomes 100 * 0.8 = 80. DpiX must be set and non-zero before
 		/// this is called.
 		/// </summary>
 		public int ToScaledSize(int value)
 		{
 			if (Math.Abs(this.DpiX - 120) < 2) return value;
 
-			return (int)(value * (120 / this.DpiX));
+			return (int)(value * (this.DpiX / 120));
 		}
 
 		public void Dispose()

@@ -129,7 +129,9 @@ namespace TallaNix.Tests
         public void ScaledSizeIsAuthoredFor120Dpi()
         {
             var infr = new AppInfrastructure { DpiX = 96 };
-            Assert.Equal(125, infr.ToScaledSize(100));
+            Assert.Equal(816, infr.ToScaledSize(1020));
+            infr.DpiX = 144;
+            Assert.Equal(120, infr.ToScaledSize(100));
             infr.DpiX = 121;
             Assert.Equal(100, infr.ToScaledSize(100));
         }
