@@ -30,11 +30,18 @@ namespace TallaNix.Tests
                 TestApp.Menu(gridControl, 1, "ObjectName", "Закладка #5");
                 Assert.Null(app.Tit(0).BookmarkNum);
                 Assert.Same(app.Tit(1), app.Infr.TitBookmarks[5]);
+                // A point moved to another slot empties its old one; that slot given to another
+                // point leaves the moved point's "#" as it is.
+                TestApp.Menu(gridControl, 1, "ObjectName", "Закладка #1");
+                Assert.Null(app.Infr.TitBookmarks[5]);
+                Assert.Null(app.Tit(2).BookmarkNum);
+                TestApp.Menu(gridControl, 2, "ObjectName", "Закладка #5");
+                Assert.Equal(1, app.Tit(1).BookmarkNum);
 
                 DataGridView grid = gridControl.Grid;
                 typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(grid.Columns["BookmarkNum"].Index, -1, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)) });
-                Assert.Equal(new[] { "Пустой", "Насос 2", "Насос 1" }, Enumerable.Range(0, 3).Select(r => TestApp.Row(gridControl, r)[3]).ToArray());
+                Assert.Equal(new[] { "Насос 2", "Пустой", "Насос 1" }, Enumerable.Range(0, 3).Select(r => TestApp.Row(gridControl, r)[3]).ToArray());
 
                 app.Infr.LoadFromFile(TestApp.WriteFile(TestApp.Sample));
                 Assert.All(app.Infr.TitBookmarks, Assert.Null);

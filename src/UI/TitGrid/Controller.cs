@@ -390,9 +390,10 @@ namespace TallaNix.UI.TitGrid
                         int j = i;
                         mi.Click += (s, ea) =>
                         {
-                            // Assigning a slot first clears BookmarkNum on the Tit that held it,
-                            // so a slot never points to two objects. Any slot the item already
-                            // held is not cleared here.
+                            // Assigning a slot first empties the slot the item already held and
+                            // clears BookmarkNum on the Tit that held the new slot, so a slot never
+                            // points to two objects and an object never holds two slots.
+                            if (item.BookmarkNum.HasValue) _infr.TitBookmarks[item.BookmarkNum.Value] = null;
                             Tit oldTit = _infr.TitBookmarks[j];
                             if (!ReferenceEquals(oldTit, null))
                             {
