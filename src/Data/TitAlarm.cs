@@ -440,10 +440,12 @@ namespace TallaNix.Data
         {
             if (bitArray == null || bitArray.Length < 48)
                 return;
-            // Input needs at least 48 bits; null or shorter input leaves the map unchanged. Bit 13
-            // is stored in byte 1 at bit 5.
-            bitArray.CopyTo(EnsureDaymap(), 0);
-            FixPropertyChanged("Daymap");
+            // Input needs at least 48 bits; null or shorter input leaves the map unchanged, and
+            // from longer input only the first 48 bits are taken. Bit 13 is stored in byte 1 at
+            // bit 5.
+            var bytes = new byte[(bitArray.Length + 7) / 8];
+            bitArray.CopyTo(bytes, 0);
+            WriteDaymap(bytes);
         }
 
         #endregion

@@ -105,7 +105,7 @@ namespace TallaNix.Tests
         }
 
         [Fact]
-        public void YearmapCompactFormSkipsEveryFourthBit()
+        public void ScheduleBitsFillTheSixByteMaps()
         {
             var alarm = new TitAlarm(null);
             AppInfrastructure.InModelLoading = true;
@@ -116,12 +116,14 @@ namespace TallaNix.Tests
                 compact.Set(35, true);
                 alarm.WriteYearmapFromCompact(compact);
                 alarm.WriteYearmapFromCompact(new BitArray(35, true));
+                alarm.WriteDaymap(new BitArray(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
             }
             finally
             {
                 AppInfrastructure.InModelLoading = false;
             }
             Assert.Equal(new byte[] { 0x10, 0, 0, 0, 0, 0x40 }, alarm.Yearmap);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, alarm.Daymap);
             Assert.Equal(new byte[] { 0x08, 0, 0, 0, 0x08 }, alarm.YearmapToCompact());
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0x0F }, TitAlarm.YearmapToCompact(new byte[] { 0x77, 0x77, 0x77, 0x77, 0x77, 0x77 }));
             Assert.Null(TitAlarm.YearmapToCompact(null));

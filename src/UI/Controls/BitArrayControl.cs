@@ -257,8 +257,9 @@ namespace TallaNix.UI.Controls
 
         private void gridView_MouseUp(object sender, MouseEventArgs e)
         {
-            // This branch is checked first, so a multi-row drag never toggles a box.
-            if (_inCellSelection)
+            // This branch is checked first, so a multi-row drag never toggles a box. A right
+            // click has shown its menu on MouseDown already.
+            if (_inCellSelection && e.Button == MouseButtons.Left)
             {
                 _inCellSelection = false;
                 var hi = gridView1.CalcHitInfo(new Point(e.X, e.Y));
