@@ -142,7 +142,7 @@ namespace TallaNix
 		{
 			if (InModelLoading) return;
 			this.IsModified = true;
-			_mainForm.UpdateTools001();
+			_mainForm.UpdateTools();
 		}
 
 		internal void Initialize()
@@ -307,7 +307,7 @@ namespace TallaNix
 			finally
 			{
 				InModelLoading = false;
-				_mainForm.UpdateTools001();
+				_mainForm.UpdateTools();
 				OnRefreshViews();
 			}
 		}

@@ -66,14 +66,14 @@ namespace TallaNix
 			AppInfrastructure infr = AppInfrastructure.Instance;
 			infr.TitCollectionController.WriteUi();
 			infr.AlarmCollectionController.WriteUi();
-			UpdateTools001();
+			UpdateTools();
 		}
 
 		/// <summary>
 		/// Commands that work on a model are enabled only with one; a modified model shows "*" in
 		/// the title.
 		/// </summary>
-		public void UpdateTools001()
+		public void UpdateTools()
 		{
 			AppInfrastructure infr = AppInfrastructure.Instance;
 			bool hasModel = infr.ServerModel != null;
