@@ -49,15 +49,15 @@ namespace TallaNix.Forms
 			// One choice a filled bookmark, except the point being edited, as in the grid's menu.
 			for (int i = 0; i < infr.TitBookmarks.Length; i++)
 			{
-				Tit souTit = infr.TitBookmarks[i];
-				if (souTit == null || ReferenceEquals(souTit, controller.Tit)) continue;
+				Tit sourceTit = infr.TitBookmarks[i];
+				if (sourceTit == null || ReferenceEquals(sourceTit, controller.Tit)) continue;
 				var button = new SimpleButton
 				{
-					Text = string.Format("Добавить уставки из закладки #{0} {1}", i, souTit.ObjectName),
+					Text = string.Format("Добавить уставки из закладки #{0} {1}", i, sourceTit.ObjectName),
 					Dock = DockStyle.Top,
 					Height = ChoiceHeight
 				};
-				AddChoice(button, () => controller.AddItemsFromTit(souTit));
+				AddChoice(button, () => controller.AddItemsFromTit(sourceTit));
 				panelControl1.Controls.Add(button);
 				button.BringToFront();
 				ClientSize = new Size(ClientSize.Width, ClientSize.Height + ChoiceHeight);

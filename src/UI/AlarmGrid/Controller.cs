@@ -847,15 +847,15 @@ namespace TallaNix.UI.AlarmGrid
             var isFirst = true;
             for (var i = 0; i < _infr.TitBookmarks.Length; i++)
             {
-                var souTit = _infr.TitBookmarks[i];
-                if (souTit == null) continue;
-                if (ReferenceEquals(souTit, Tit)) continue;
+                var sourceTit = _infr.TitBookmarks[i];
+                if (sourceTit == null) continue;
+                if (ReferenceEquals(sourceTit, Tit)) continue;
                 var item = new DXMenuItem
                 {
                     Caption = "Добавить уставки из закладки #" + i,
                     Image = SharedImageCollectionComponent.Instance.BoxAdd24
                 };
-                item.Click += (s, ea) => AddItemsFromTit(souTit);
+                item.Click += (s, ea) => AddItemsFromTit(sourceTit);
 
                 // Only the first added entry starts a new group.
                 item.BeginGroup = isFirst;
@@ -900,13 +900,13 @@ namespace TallaNix.UI.AlarmGrid
             ResetItems();
         }
 
-        public void AddItemsFromTit(Tit souTit)
+        public void AddItemsFromTit(Tit sourceTit)
         {
             // A null source, a source without alarms, or an empty source adds nothing.
-            if (souTit?.AlarmCollection == null || souTit.AlarmCollection.Count == 0) return;
+            if (sourceTit?.AlarmCollection == null || sourceTit.AlarmCollection.Count == 0) return;
             var tit = Tit;
             if (tit == null) return;
-            foreach (var srcAlarm in souTit.AlarmCollection)
+            foreach (var srcAlarm in sourceTit.AlarmCollection)
             {
                 // GetAlarmMaxId is read again on each pass, so every copied setpoint gets the next
                 // Id in turn. For example, with a maximum of 7, three copies get 8, 9 and 10.
