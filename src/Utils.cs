@@ -198,7 +198,7 @@ namespace TallaNix
             }
         }
 
-        public static string XmlNameTo(string xmlName)
+        public static string FromXmlName(string xmlName)
         {
             // ".24" is how a '$' is written in XML names; these two convert back and forth.
             return xmlName.Replace(".24", "$");

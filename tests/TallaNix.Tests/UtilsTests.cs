@@ -59,7 +59,7 @@ namespace TallaNix.Tests
             using (var reader = new BinaryReader(new MemoryStream(bytes)))
                 Assert.Equal(bytes, reader.ReadAllBytes());
             Assert.Equal("a.24b", Utils.ToXmlName("a$b"));
-            Assert.Equal("a$b", Utils.XmlNameTo("a.24b"));
+            Assert.Equal("a$b", Utils.FromXmlName("a.24b"));
             var doc = new XmlDocument();
             doc.LoadXml("<x a='p$q' e='' />");
             Assert.Equal("p.24q", Utils.ReadAttributeToXmlName(doc.DocumentElement, "a", "d"));
