@@ -117,19 +117,19 @@ namespace TallaNix.Data
         {
             // Unboxing throws InvalidCastException for another type and NullReferenceException for
             // null. Parts are compared in order, so (1, 9, 9) sorts before (2, 0, 0).
-            TitAdr tmo = (TitAdr)pOther;
+            TitAdr other = (TitAdr)pOther;
             int tmp;
 
             // Compare part1.
-            tmp = Part1.CompareTo(tmo.Part1);
+            tmp = Part1.CompareTo(other.Part1);
             if (tmp != 0) return tmp;
 
             // Compare part2.
-            tmp = Part2.CompareTo(tmo.Part2);
+            tmp = Part2.CompareTo(other.Part2);
             if (tmp != 0) return tmp;
 
             // Compare part3.
-            tmp = Part3.CompareTo(tmo.Part3);
+            tmp = Part3.CompareTo(other.Part3);
             return tmp;
         }
     }
