@@ -9,7 +9,6 @@ using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.BandedGrid;
 using DevExpress.XtraGrid.Views.Grid;
-using System.Collections.Generic;
 
 namespace TallaNix
 {
@@ -177,11 +176,7 @@ namespace TallaNix
 			etr.Register(AlarmFireOperationType.Less, "<");
 			// The order given here sets how the values are listed, which differs from the
 			// registration order only for AlarmImportance.
-			etr.RegisterOrder<AlarmFireOperationType>(() =>
-			{
-				List<Enum> list = new List<Enum> { AlarmFireOperationType.More, AlarmFireOperationType.Less };
-				return list.ToArray();
-			});
+			etr.RegisterOrder<AlarmFireOperationType>(() => new Enum[] { AlarmFireOperationType.More, AlarmFireOperationType.Less });
 
 			etr.Register(AlarmFireOperandType.Value, "Значение");
 			etr.Register(AlarmFireOperandType.Expression, "ЯРД-выражение");
@@ -197,11 +192,7 @@ namespace TallaNix
 			etr.Register(AlarmImportance.Warn2, "предупредительный 2");
 			etr.Register(AlarmImportance.Warn1, "предупредительный 1");
 			etr.Register(AlarmImportance.Emergency, "авария");
-			etr.RegisterOrder<AlarmImportance>(() =>
-			{
-				List<Enum> list = new List<Enum> { AlarmImportance.Info, AlarmImportance.Warn2, AlarmImportance.Warn1, AlarmImportance.Emergency };
-				return list.ToArray();
-			});
+			etr.RegisterOrder<AlarmImportance>(() => new Enum[] { AlarmImportance.Info, AlarmImportance.Warn2, AlarmImportance.Warn1, AlarmImportance.Emergency });
 		}
 
 		public void OnMainFormLoad(MainForm mainForm)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using SSH.Eula.Util.Xml;
-using DevExpress.XtraGrid.Views.BandedGrid;
 
 namespace TallaNix
 {
@@ -64,8 +63,7 @@ namespace TallaNix
 			// otherwise.
 			string newFilePath = filePath + ".tmp";
 
-			bool res = WriteSettingsCore(newFilePath);
-			if (res)
+			if (WriteSettingsCore(newFilePath))
 			{
 				if (File.Exists(filePath))
 					File.Replace(newFilePath, filePath, null);
@@ -78,9 +76,7 @@ namespace TallaNix
 			if (appInfra.AlarmCollectionController != null)
 			{
 				string gridLayoutPath = Path.Combine(appInfra.CommonDirPath, appInfra.SetpointGridSettingsFileName);
-				UI.AlarmGrid.Controller controller = appInfra.AlarmCollectionController;
-				BandedGridView view = controller.View.bandedGridView1;
-				view.SaveLayoutToXml(gridLayoutPath);
+				appInfra.AlarmCollectionController.View.bandedGridView1.SaveLayoutToXml(gridLayoutPath);
 			}
 		}
 

@@ -251,16 +251,12 @@ namespace TallaNix
 
         public static bool Parse(uint tagId, out int channelNum, out int rtuNum, out int pointNum)
         {
-            var point = (int)(tagId & 0x00FFFF);
-            var rtu = (int)((tagId >> 16) & 0x0000FF);
-            var channel = (int)((tagId >> 24) & 0x0000FF);
-
-            pointNum = point;
-            rtuNum = rtu;
-            channelNum = channel;
+            pointNum = (int)(tagId & 0x00FFFF);
+            rtuNum = (int)((tagId >> 16) & 0x0000FF);
+            channelNum = (int)((tagId >> 24) & 0x0000FF);
 
             // A zero RTU or point means an invalid id, but the out values are still filled.
-            if (point == 0 || rtu == 0) return false;
+            if (pointNum == 0 || rtuNum == 0) return false;
             return true;
         }
     }

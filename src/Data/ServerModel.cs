@@ -48,8 +48,7 @@ namespace TallaNix.Data
                 // Example: "server.xml" is first written to "server.xml.tmp". XmlWriter.Create
                 // overwrites any file already at that path.
                 string tmpFilePath = filePath + ".tmp";
-                bool ok = SerializeCore(tmpFilePath);
-                if (ok)
+                if (SerializeCore(tmpFilePath))
                 {
                     if (System.IO.File.Exists(filePath))
                         System.IO.File.Replace(tmpFilePath, filePath, null);

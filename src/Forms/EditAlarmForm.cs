@@ -108,17 +108,14 @@ namespace TallaNix.Forms
 
 		private void okButton_Click(object sender, EventArgs e)
 		{
-			var v1 = bitArrayView1.GetValues();
-			_titAlarm.WriteYearmapFromCompact(v1);
+			_titAlarm.WriteYearmapFromCompact(bitArrayView1.GetValues());
 
-			var v2 = bitArrayView2.GetValues();
 			// The 7 weekday bits are packed into one byte; bit 7 stays 0.
-			var a23 = new byte[1];
-			v2.CopyTo(a23, 0);
-			_titAlarm.Weekmap = a23[0];
+			var weekmapBytes = new byte[1];
+			bitArrayView2.GetValues().CopyTo(weekmapBytes, 0);
+			_titAlarm.Weekmap = weekmapBytes[0];
 
-			var v3 = bitArrayView3.GetValues();
-			_titAlarm.WriteDaymap(v3);
+			_titAlarm.WriteDaymap(bitArrayView3.GetValues());
 
 			DialogResult = DialogResult.OK;
 		}

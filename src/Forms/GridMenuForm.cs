@@ -71,8 +71,7 @@ namespace TallaNix.Forms
 			}
 			// Filling runs top to bottom, so cells are sorted by row handle whatever order they
 			// were selected in.
-			IOrderedEnumerable<GridCell> sorted = selectedCells.OrderBy(it => it.RowHandle);
-			GridCell[] sortedCells = sorted.ToArray();
+			GridCell[] sortedCells = selectedCells.OrderBy(it => it.RowHandle).ToArray();
 			using (var form = new GridMenuForm())
 			{
 				form.ExecuteCore(gridView, sortedCells, helper);
@@ -115,7 +114,6 @@ namespace TallaNix.Forms
 				_valueType = Nullable.GetUnderlyingType(_valueType) ?? _valueType;
 			}
 
-			RepositoryItemTextEdit textEdit = firstTextEdit.Properties;
 			firstTextEdit.EditValue = sourceValue;
 
 			RepositoryItemSpinEdit spinEdit = stepSpinEdit.Properties;

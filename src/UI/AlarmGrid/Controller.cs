@@ -79,7 +79,6 @@ namespace TallaNix.UI.AlarmGrid
             // works on its controls.
             _view.Initialize();
 
-            var gridControl = _view.gridControl;
             var gridView = _view.bandedGridView1;
             // Rows are added and removed only through the context menu, so that new setpoints
             // always get an Id from GetAlarmMaxId.
@@ -199,8 +198,7 @@ namespace TallaNix.UI.AlarmGrid
         {
             get
             {
-                var item = _view.itemsBindingSource.Current as TitAlarm;
-                return item;
+                return _view.itemsBindingSource.Current as TitAlarm;
             }
             set
             {
@@ -253,7 +251,7 @@ namespace TallaNix.UI.AlarmGrid
         /// </summary>
         protected void UiInvoke(Action action)
         {
-            _infr.MainForm.BeginInvoke((Delegate)action);
+            _infr.MainForm.BeginInvoke(action);
         }
 
         GridView IItemsViewImplementation.GridView
@@ -694,7 +692,6 @@ namespace TallaNix.UI.AlarmGrid
         void gridView_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button != MouseButtons.Right) return;
-            var gridControl = _view.gridControl;
             var gridView = _view.bandedGridView1;
             var hi = gridView.CalcHitInfo(new Point(e.X, e.Y));
 
@@ -745,7 +742,6 @@ namespace TallaNix.UI.AlarmGrid
         /// </summary>
         private GridViewMenu CreateMenu(GridHitInfo hi, TitAlarm item, int selectedRowsCount)
         {
-            var gridControl = _view.gridControl;
             var gridView = _view.bandedGridView1;
             var rowHandle = hi.RowHandle;
             var col = hi.Column;
@@ -866,8 +862,7 @@ namespace TallaNix.UI.AlarmGrid
 
         public void AddItem()
         {
-            var tit = Tit;
-            if (tit == null) return;
+            if (Tit == null) return;
             AddAlarmForm.Execute();
         }
 

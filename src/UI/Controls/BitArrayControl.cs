@@ -156,7 +156,6 @@ namespace TallaNix.UI.Controls
 
         private void BuildColumns()
         {
-            var gc = gridControl;
             var gv = gridView1;
             //
             gv.OptionsView.ShowColumnHeaders = false;
@@ -192,7 +191,6 @@ namespace TallaNix.UI.Controls
             //
             if (e.Button == MouseButtons.Right)
             {
-                var gc = gridControl;
                 var gv = gridView1;
                 var hi = gv.CalcHitInfo(new Point(e.X, e.Y));
                 // Read before the selection is widened below. This count decides both the menu

@@ -53,7 +53,6 @@ namespace TallaNix.UI.TitGrid
         {
             _view.Initialize();
 
-            GridControl gc = _view.gridControl;
             var gv = _view.gridView1;
 
             // Options
@@ -184,10 +183,7 @@ namespace TallaNix.UI.TitGrid
                 Tit tit = _view.itemsBindingSource.Current as Tit;
                 if (value == tit) return;
 
-                if (value == null)
-                {
-                }
-                else
+                if (value != null)
                 {
                     int index = _view.itemsBindingSource.IndexOf(value);
                     if (index >= 0) _view.itemsBindingSource.Position = index;
@@ -244,14 +240,12 @@ namespace TallaNix.UI.TitGrid
 
         internal void ResetItems()
         {
-            var bs = _view.itemsBindingSource;
-            bs.ResetBindings(false);
+            _view.itemsBindingSource.ResetBindings(false);
         }
 
         // ---
         private void BuildColumns()
         {
-            GridControl gc = _view.gridControl;
             var gv = _view.gridView1;
             // Clearing first lets BuildColumns run again without leaving duplicate columns, and it
             // resets _bookmarkColumn to the new instance that the sort handler compares against.
@@ -309,8 +303,6 @@ namespace TallaNix.UI.TitGrid
         {
             if (e.Button != MouseButtons.Right) return;
 
-            GridControl gc = _view.gridControl;
-
             GridView gv = _view.gridView1;
             GridHitInfo hi = gv.CalcHitInfo(new Point(e.X, e.Y));
             var selectedRowsCount = gv.SelectedRowsCount;
@@ -358,7 +350,6 @@ namespace TallaNix.UI.TitGrid
 
         private GridViewMenu CreateMenu(GridHitInfo hi, Tit item, int selectedRowsCount)
         {
-            GridControl gc = _view.gridControl;
             GridView gv = _view.gridView1;
 
             int rowHandle = hi.RowHandle;
